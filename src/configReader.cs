@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+
+namespace dortadex
+{
+    /// <summary>
+    /// Reads config.txt: line one is the resolution like 1280x720, line two is returned by
+    /// getResolution.
+    /// </summary>
+    class configReader
+    {
+        string resolution, renderingMode;
+
+        public configReader()
+        {
+        }
+
+        public void read()
+        {
+            try
+            {
+                using (StreamReader String = new StreamReader("config.txt"))
+                {
+
+                    this.resolution = String.ReadLine();
+                    this.renderingMode = String.ReadLine();
+
+                }
+            }
+            catch (IOException e)
+            {
+                // Only IOException is caught; on failure the fields stay null and the getters fall
+                // back.
+                Console.WriteLine("Config reading error - IOException source: {0}", e.Source);
+            }
+        }
+
+        /// <summary>
+        /// Reads the first three lines as numbers; any error leaves the remaining values, with Z at
+        /// -1 until parsed, so -1 in Z shows a failed read.
+        /// </summary>
+        public static Vector3 readToVec()
+        {
+            Vector3 ver = Vector3.Zero;
+            ver.Z = -1;
+            try
+            {
+                using (StreamReader String = new StreamReader("config.txt"))
+                {
+
+                    string hor = String.ReadLine(); 
+                    string twind = String.ReadLine();
+                    string fog = String.ReadLine(); 
+
+                    ver.X = (float)Convert.ToDouble(hor);
+                    ver.Y = (float)Convert.ToDouble(twind);
+                    ver.Z = (float)Convert.ToDouble(fog);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error reading config file.", e.Source);
+            }
+            return ver;
+        }
+
+        public int getResolution_W()
+        {
+            if (resolution == "1280x1024")
+            {
+                return 1280;
+            }
+            if (resolution == "1600x1200")
+            {
+                return 1600;
+            }
+            if (resolution == "1280x720")
+            {
+                return 1280;
+            }
+            if (resolution == "1280x800")
+            {
+                return 1280;
+            }
+            if (resolution == "1440x900")
+            {
+                return 1440;
+            }
+            if (resolution == "1680x1050")
+            {
+                return 1680;
+            }
+            if (resolution == "1920x1080")
+            {
+                return 1920;
+            }
+            if (resolution == "1920x1200")
+            {
+                return 1920;
+            }
+            if (resolution == "2560x1600")
+            {
+                return 2560;
+            }
+            // Any unlisted or missing resolution falls back to 1024x768; keep both getters' lists
+            // in step.
+            return 1024;
+        }
+
+        public int getResolution_H()
+        {
+            if (resolution == "1280x1024")
+            {
+                return 1024;
+            }
+            if (resolution == "1600x1200")
+            {
+                return 1200;
+            }
+            if (resolution == "1280x720")
+            {
+                return 720;
+            }
+            if (resolution == "1280x800")
+            {
+                return 800;
+            }
+            if (resolution == "1440x900")
+            {
+                return 900;
+            }
+            if (resolution == "1680x1050")
+            {
+                return 1050;
+            }
+            if (resolution == "1920x1080")
+            {
+                return 1080;
+            }
+            if (resolution == "1920x1200")
+            {
+                return 1200;
+            }
+            if (resolution == "2560x1600")
+            {
+                return 1600;
+            }
+            return 768;
+        }
+
+        public string getResolution()
+        {
+            return renderingMode;
+        }
+
+    }
+}
