@@ -23,7 +23,7 @@ namespace dortadex
         {
             this.initCreature(newHP);
             this.initWorldEntity(newModel, effect);
-            this.entityType = Game1.EntityType.Creature;
+            this.entityType = WorldEntity.entity_creature;
         }
 
         public void initCreature(float newMaxHP)
@@ -54,7 +54,7 @@ namespace dortadex
                 this.currentHP = this.maxHP;
             }
             //if creature is the player
-            if (this.entityType == Game1.EntityType.Player && damage > 0)
+            if (this.entityType == WorldEntity.entity_player && damage > 0)
             {
                 if (doSound)
                 {

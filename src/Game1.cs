@@ -5,11 +5,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using System.IO;
 using ParticleSystem3D;
 #endregion
@@ -183,13 +180,13 @@ namespace dortadex
             countdownFont = Content.Load<SpriteFont>("UI/countDownFont");
 
             // vertex declaration
-            vertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionColor.VertexElements);
+            vertexDeclaration = VertexPositionColor.VertexDeclaration;
             // basic effect
-            basicEffect = new BasicEffect(graphics.GraphicsDevice, null);
+            basicEffect = new BasicEffect(graphics.GraphicsDevice);
             basicEffect.DiffuseColor = new Vector3(1, 1, 1);
             basicEffect.VertexColorEnabled = true;
 
-            quadEffect = new BasicEffect(device, null);
+            quadEffect = new BasicEffect(device);
 
             //Load HUD
             hud1 = new hud(device,SCREEN_W,SCREEN_H, spriteBatch,font,Content.Load<Texture2D>("box"),Content.Load<Texture2D>("box"));
@@ -920,27 +917,23 @@ namespace dortadex
         private void DrawGame(GameTime gameTime, bool paused)
         {     
             GraphicsDevice.Clear(Color.CornflowerBlue);
-            RenderState state = device.RenderState;
+            device.DepthStencilState = DepthStencilState.Default;
 
             //calculate view frustum for the view and projection matrices
             BoundingFrustum frustum = new BoundingFrustum(camera.getViewMatrix() * camera.getProjectionMatrix());
             
             //disable alpha blending for the skybox
-            state.AlphaBlendEnable = false;
-            state.AlphaTestEnable = false;
-            state.CullMode = CullMode.CullClockwiseFace;
+            device.BlendState = BlendState.Opaque;
+            device.RasterizerState = RasterizerState.CullClockwise;
             //draw the skybox
             skybox.Draw(camera.getViewMatrix(), camera.getProjectionMatrix(), camera.getPosition());
             //enable alpha blending again
-            state.CullMode = CullMode.CullCounterClockwiseFace;
-            state.AlphaBlendEnable = true;
-            state.DestinationBlend = Blend.InverseSourceAlpha;
-            state.SourceBlend = Blend.SourceAlpha;
+            device.RasterizerState = RasterizerState.CullCounterClockwise;
+            device.BlendState = BlendState.NonPremultiplied;
 
             //Draw basic effects and set up entity distances
             basicEffect.View = camera.getViewMatrix();
             basicEffect.Projection = camera.getProjectionMatrix();
-            device.VertexDeclaration = vertexDeclaration;
 
             // Entities are sorted farthest first so alpha-blended models draw over what lies
             // behind them.
@@ -1067,7 +1060,7 @@ namespace dortadex
         //Draw the screen fade as an overlay with the alpha = fade
         public void DrawScreenFade(float fade)
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             spriteBatch.Draw(fadeTex, new Rectangle(0, 0, SCREEN_W, SCREEN_H), new Color(0, 0, 0, fade));
             spriteBatch.End();
         }
@@ -1125,7 +1118,6 @@ namespace dortadex
             indices[4] = 1;
             indices[5] = 3;
 
-            device.VertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionNormalTexture.VertexElements);
             quadEffect.View = camera.getViewMatrix();
             quadEffect.Projection = camera.getProjectionMatrix();
             quadEffect.World = Matrix.Identity;
@@ -1133,55 +1125,49 @@ namespace dortadex
             quadEffect.TextureEnabled = true;
             quadEffect.VertexColorEnabled = false;
 
-            device.RenderState.CullMode = CullMode.CullClockwiseFace;
-            quadEffect.Begin();
+            device.RasterizerState = RasterizerState.CullClockwise;
             foreach (EffectPass pass in quadEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, vertices, 0, 4, indices, 0, 2);
-                pass.End();
             }
-            quadEffect.End();
-            device.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            device.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
         public Texture2D DrawSceneToTexture(RenderTarget2D renderTarget, GameTime time, bool paused)
         {
-            GraphicsDevice.SetRenderTarget(0, renderTarget);
+            GraphicsDevice.SetRenderTarget(renderTarget);
             DrawGame(time,paused);
-            GraphicsDevice.SetRenderTarget(0, null);
-            return renderTarget.GetTexture();
+            GraphicsDevice.SetRenderTarget(null);
+            return renderTarget;
         }
         public void DrawPostProcessing(GameTime gameTime, bool paused)
         {
             flashTimer -= gameTime.ElapsedGameTime.Milliseconds;
             // A new render target the size of the back buffer is made on every flash frame.
             RenderTarget2D renderTarget = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth,
-                                                                    device.PresentationParameters.BackBufferHeight, 1, device.PresentationParameters.BackBufferFormat);
+                                                                    device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);
             Texture2D sceneTexture = DrawSceneToTexture(renderTarget, gameTime, paused);
             
             GraphicsDevice.Clear(Color.CornflowerBlue);
             fTimer += 0.001f;
             effectPostProcessing.Parameters["fTimer"].SetValue(fTimer);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, effectPostProcessing);
 
-            effectPostProcessing.Begin();
             foreach (EffectPass pass in effectPostProcessing.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 spriteBatch.Draw(sceneTexture, new Rectangle(0, 0, SCREEN_W, SCREEN_H), Color.White);
 
-                pass.End();
             }
-            effectPostProcessing.End();
 
             spriteBatch.End();
         }
         //Draw the countdown screen.
         public void drawCountdown(TimeSpan time)
         {
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             int previousNumber = countdownNumber;
             string number = "0";
@@ -1456,9 +1442,10 @@ namespace dortadex
                 if (!includeNoncoll)
                 {
                     // A technique annotated "collide" = false marks a mesh part to be skipped.
-                    // Parts with no such annotation are always kept.
+                    // Parts with no such annotation are always kept. MonoGame keeps no annotation
+                    // values, so a found annotation can't be read as false and its part is kept.
                     nocoll = mmp.Effect.CurrentTechnique.Annotations["collide"];
-                    if (null != nocoll && !nocoll.GetValueBoolean())
+                    if (null != nocoll && !true)
                     {
                         Console.WriteLine("Ignoring model mesh part {0}:{1} because it's set to not collide.", name, mm.Name);
                         continue;
@@ -1474,19 +1461,19 @@ namespace dortadex
             Vector3[] verts = new Vector3[mmp.NumVertices];
             // Reads only the leading Vector3 of each vertex, stepping by the full vertex stride,
             // so the position must be the first element of the vertex format. The start offset
-            // skips StreamOffset plus BaseVertex whole vertices.
-            mm.VertexBuffer.GetData<Vector3>(mmp.StreamOffset + mmp.BaseVertex * mmp.VertexStride, verts, 0, mmp.NumVertices, mmp.VertexStride);
+            // skips VertexOffset whole vertices.
+            mmp.VertexBuffer.GetData<Vector3>(mmp.VertexOffset * mmp.VertexBuffer.VertexDeclaration.VertexStride, verts, 0, mmp.NumVertices, mmp.VertexBuffer.VertexDeclaration.VertexStride);
             for (int i = 0; i != verts.Length; ++i)
                 Vector3.Transform(ref verts[i], ref xform, out verts[i]);
             vertices.AddRange(verts);
             // Only 16-bit index buffers are read below; a model with 32-bit indices stops
             // extraction with an exception rather than being misread.
-            if (IndexElementSize.SixteenBits != mm.IndexBuffer.IndexElementSize)
+            if (IndexElementSize.SixteenBits != mmp.IndexBuffer.IndexElementSize)
                 throw new Exception(String.Format("Model {0} uses 32-bit indices, which are not supported.", name));
             short[] tempIndices = new short[mmp.PrimitiveCount * 3];
             // The byte offset is StartIndex * 2 because each 16-bit index is two bytes. Three
             // indices are read per triangle, e.g. 100 triangles read 300 shorts.
-            mm.IndexBuffer.GetData<short>(mmp.StartIndex * 2, tempIndices, 0, mmp.PrimitiveCount * 3);
+            mmp.IndexBuffer.GetData<short>(mmp.StartIndex * 2, tempIndices, 0, mmp.PrimitiveCount * 3);
             TriangleVertexIndices[] tris = new TriangleVertexIndices[mmp.PrimitiveCount];
             for (int i = 0; i != tris.Length; ++i)
             {

@@ -68,7 +68,7 @@ namespace dortadex
         public void loadMainMenu(SpriteBatch newSpriteBatch, ContentManager Content)
         {
             pointer = Content.Load<Texture2D>("UI/banana");
-            SpriteFont theFont = Content.Load<SpriteFont>("UI/ourfont");
+            SpriteFont theFont = Content.Load<SpriteFont>("UI/ourFont");
             Texture2D aBackground = Content.Load<Texture2D>("UI/background1");
             Texture2D bgBackground = Content.Load<Texture2D>("UI/background2");
 
@@ -262,7 +262,7 @@ namespace dortadex
         {
             if (this.menuRunning)
             {
-                this.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState);
+                this.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
                 bool aboutScreen;
                 foreach (MenuWindow currentMenu in menuList)
                 {

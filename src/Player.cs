@@ -20,7 +20,7 @@ namespace dortadex
         {
             this.initCreature(newHP);
             this.initWorldEntity(newModel, effect);
-            this.entityType = Game1.EntityType.Player;
+            this.entityType = WorldEntity.entity_player;
         }
 
         public int getScore()

@@ -87,16 +87,15 @@ namespace dortadex
         /// <param name="time">game time</param>
         public void playSound(GameTime time)
         {
-            // This is wall-clock time, not game time, so pauses and slow frames still count toward
-            // the delay.
-            TimeSpan timeStamp = time.TotalRealTime;
+            // This is game time, not wall-clock time, so the delay counts only frames the game ran.
+            TimeSpan timeStamp = time.TotalGameTime;
             //if the current time is bigger then the last sound played time + the sound delay.
             if (timeStamp.TotalMilliseconds - lastUse >= delay)
             {
                 sound.Play();
                 // A float holds whole milliseconds exactly only up to 16,777,216 (about 4.7
                 // hours); later stamps are rounded.
-                lastUse = (float)time.TotalRealTime.TotalMilliseconds;
+                lastUse = (float)time.TotalGameTime.TotalMilliseconds;
             }
         }
         /// <summary>
@@ -123,13 +122,13 @@ namespace dortadex
         {
             // This shares lastUse with the other timed overload, so a play through either one
             // delays both.
-            TimeSpan timeStamp = time.TotalRealTime;
+            TimeSpan timeStamp = time.TotalGameTime;
             //if the current time is bigger then the last sound played time + the sound delay.
             if (timeStamp.TotalMilliseconds - lastUse >= delay)
             {
                 
                 sound.Play(volume, pitch, pan);
-                lastUse = (float)time.TotalRealTime.TotalMilliseconds;
+                lastUse = (float)time.TotalGameTime.TotalMilliseconds;
             }
         }
        

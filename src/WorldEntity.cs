@@ -131,8 +131,9 @@ namespace dortadex
             {
                 // This reads vertices as position-normal-texture. The element count is the buffer
                 // size divided by that vertex size.
-                VertexPositionNormalTexture[] meshVertices = new VertexPositionNormalTexture[mesh.VertexBuffer.SizeInBytes / VertexPositionNormalTexture.SizeInBytes];
-                mesh.VertexBuffer.GetData(meshVertices);
+                VertexBuffer vertexBuffer = mesh.MeshParts[0].VertexBuffer;
+                VertexPositionNormalTexture[] meshVertices = new VertexPositionNormalTexture[vertexBuffer.VertexCount * vertexBuffer.VertexDeclaration.VertexStride / VertexPositionNormalTexture.VertexDeclaration.VertexStride];
+                vertexBuffer.GetData(meshVertices);
 
                 Vector3[] vertexPosition = new Vector3[meshVertices.Length];
                 for (int i = 0; i < vertexPosition.Length; i++)
@@ -672,11 +673,13 @@ namespace dortadex
                 // The buffer is read as raw floats. The code takes the first three floats of each
                 // vertex as its position and steps by the first part's stride divided by 4. Meshes
                 // whose vertex layout differs from this are read wrongly.
-                float[] data = new float[mesh.VertexBuffer.SizeInBytes / 4];
-                mesh.VertexBuffer.GetData(data);
+                VertexBuffer vertexBuffer = mesh.MeshParts[0].VertexBuffer;
+                int sizeInBytes = vertexBuffer.VertexCount * vertexBuffer.VertexDeclaration.VertexStride;
+                float[] data = new float[sizeInBytes / 4];
+                vertexBuffer.GetData(data);
                 Vector3 boxMin = new Vector3(data[0], data[1], data[2]);
                 Vector3 boxMax = boxMin;
-                for (int i = 0; i < mesh.VertexBuffer.SizeInBytes / 4; i += mesh.MeshParts[0].VertexStride / 4)
+                for (int i = 0; i < sizeInBytes / 4; i += vertexBuffer.VertexDeclaration.VertexStride / 4)
                 {
                     Vector3 vtc = new Vector3(data[i], data[i + 1], data[i + 2]);
                     boxMin = Vector3.Min(boxMin, vtc);
@@ -750,14 +753,11 @@ namespace dortadex
 
             // The box is drawn in model space and placed by the given transform.
             effect.World = transform;
-            effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
                 device.DrawUserIndexedPrimitives<VertexPositionColor>(PrimitiveType.LineList, primitiveList, 0, 8, linelistIndices, 0, 12);
-                pass.End();
             }
-            effect.End();
         }
 
         public OrientedBoundingBox getOrientedBox()

@@ -62,7 +62,7 @@ namespace dortadex
 
         public void DrawHUD(float hpPercentage, float time, int score) {
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             
             spriteBatch.Draw(this.hpTex, this.hpBox, Color.White);
             spriteBatch.Draw(this.timeTex, this.timeBox, Color.White);
@@ -106,7 +106,7 @@ namespace dortadex
         public Texture2D CreateRectangle(int width, int height) {
             if (width < 1)
                 width = 1;
-            Texture2D rectangleTexture = new Texture2D(device, width, height,1,TextureUsage.None, SurfaceFormat.Color);
+            Texture2D rectangleTexture = new Texture2D(device, width, height, false, SurfaceFormat.Color);
             Color[] colorData = new Color[width * height];
             for (int i = 0; i < colorData.Length; i++) {
                 colorData[i] = new Color(255, 255, 255, 255);
