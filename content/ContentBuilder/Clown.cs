@@ -25,7 +25,6 @@ namespace ContentBuilder
             Matrix[] inverseBindPose = { Matrix.Identity, Matrix.Identity, Matrix.Invert(shoulder) };
             int[] parents = { -1, 0, 1 };
             string[] names = { "Root", "Body", "Arm" };
-            float[] armAngles = { 0, -1.2f, -2.4f, -1.2f };
 
             Xnb xnb = new Xnb();
             Mesh.WriteModel(xnb, mesh, () => Program.WriteEffect(xnb, Effects.Skinned(bindPose.Length)));
@@ -34,18 +33,18 @@ namespace ContentBuilder
             w.Write(1);
             w.Write("Take 001");
             w.Write(TimeSpan.FromSeconds(0.8).Ticks);
-            w.Write(2 + armAngles.Length);
+            w.Write(2 + 8);
             for (int bone = 0; bone < 2; bone++)
             {
                 w.Write(bone);
                 w.Write(0L);
                 Mesh.Write(w, bindPose[bone]);
             }
-            for (int i = 0; i < armAngles.Length; i++)
+            for (int i = 0; i < 8; i++)
             {
                 w.Write(2);
-                w.Write(TimeSpan.FromSeconds(0.2 * i).Ticks);
-                Mesh.Write(w, Matrix.CreateRotationX(armAngles[i]) * shoulder);
+                w.Write(TimeSpan.FromSeconds(0.1 * i).Ticks);
+                Mesh.Write(w, Matrix.CreateRotationX(-2.4f * (float)Math.Sin(Math.PI * i / 8)) * shoulder);
             }
             w.Write(bindPose.Length);
             for (int bone = 0; bone < bindPose.Length; bone++)

@@ -51,7 +51,7 @@ namespace ContentBuilder
             // Sizes are in model units; the comment gives the scale the game draws each at.
             Model("monkey", "../Colors/brown", Mesh.Box(new Vector3(-6, 0, -5), new Vector3(6, 40, 5)));        // 0.05
             Model("clown2", "../Colors/red", Mesh.Box(new Vector3(-4, 0, -3), new Vector3(4, 13, 3)));           // 0.15
-            Model("Banana", "../Colors/yellow", Mesh.Box(new Vector3(-5, 0, -5), new Vector3(5, 33, 5)));       // 0.03
+            Model("Banana", "../Colors/yellow", Mesh.Box(new Vector3(-5, -16.5f, -5), new Vector3(5, 16.5f, 5))); // 0.03
             Model("Ball", "../Colors/red", Mesh.Box(new Vector3(-50, -50, -50), new Vector3(50, 50, 50)));      // 0.003
             Model("Confetti", "../white", Mesh.Box(new Vector3(-1, -0.2f, -1), new Vector3(1, 0.2f, 1)));      // 0.04 to 0.14
             Model("skateboard", "../Colors/grey", Mesh.Box(new Vector3(-5, 0, -1.5f), new Vector3(5, 0.5f, 1.5f))); // 0.2
