@@ -24,7 +24,7 @@ namespace ContentBuilder
             Texture("UI/background2", 8, 8, (x, y) => new Color(30, 80, 60));
             Texture("UI/banana", 16, 16, (x, y) => new Color(250, 220, 40));
             // The dust puff: one colour, its alpha falling off from the centre.
-            Texture("smoke", 32, 32, (x, y) => new Color(190, 170, 140) * Math.Max(0, 1 - Vector2.Distance(new Vector2(x, y), new Vector2(15.5f, 15.5f)) / 16));
+            Texture("smoke", 32, 32, (x, y) => new Color(190, 170, 140) * (0.4f * Math.Max(0, 1 - Vector2.Distance(new Vector2(x, y), new Vector2(15.5f, 15.5f)) / 16)));
             Texture("Colors/brown", 1, 1, (x, y) => new Color(110, 70, 40));
             Texture("Colors/red", 1, 1, (x, y) => new Color(200, 40, 40));
             Texture("Colors/yellow", 1, 1, (x, y) => new Color(240, 210, 40));
