@@ -63,8 +63,10 @@ namespace ContentBuilder
             Model("gate", "../Colors/stone", gate);                                                              // 4
             Model("Skyboxes/cube", "", Mesh.Box(new Vector3(-0.1f), new Vector3(0.1f)));                        // 50000
             Model("Skyboxes/skyglobe", "", null);
-            Model("landscape", "../grass", Level.Ground());
-            Model("landscapecollision", "../grass", Level.Ground());
+            // The drawn and the colliding landscape are the same ground.
+            Mesh ground = Level.Ground();
+            Model("landscape", "../grass", ground);
+            Model("landscapecollision", "../grass", ground);
             Clown.Write(root);
         }
 

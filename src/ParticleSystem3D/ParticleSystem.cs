@@ -33,6 +33,8 @@ namespace ParticleSystem3D
 
         protected List<Particle> particles = new List<Particle>();
 
+        private static readonly short[] quad = { 0, 1, 2, 0, 2, 3 };
+
         private ContentManager content;
         private Random random = new Random();
         private Texture2D texture;
@@ -113,7 +115,6 @@ namespace ParticleSystem3D
                 vertices[i * 4 + 1] = new VertexPositionColorTexture(particle.Position + (right + up) * size, color, new Vector2(1, 0));
                 vertices[i * 4 + 2] = new VertexPositionColorTexture(particle.Position + (right - up) * size, color, new Vector2(1, 1));
                 vertices[i * 4 + 3] = new VertexPositionColorTexture(particle.Position + (-right - up) * size, color, new Vector2(0, 1));
-                short[] quad = { 0, 1, 2, 0, 2, 3 };
                 for (int j = 0; j < 6; j++)
                     indices[i * 6 + j] = (short)(i * 4 + quad[j]);
             }

@@ -45,7 +45,20 @@ namespace dortadex.Tests
 
         public T Get<T>(string field)
         {
-            return (T)typeof(Game1).GetField(field, Private).GetValue(this);
+            return Field<T>(this, field);
+        }
+
+        /// <summary>
+        /// A private or protected field's value, declared by the target's type or a base type.
+        /// </summary>
+        public static T Field<T>(object target, string field)
+        {
+            for (Type type = target.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, Private);
+                if (info != null)
+                    return (T)info.GetValue(target);
+            }
         }
 
         public void Set(string field, object value)

@@ -41,8 +41,7 @@ namespace dortadex.Tests
             Menu menu = game.Get<Menu>("mainMenu");
             game.Press(Keys.Down);
             game.Press(Keys.Enter);
-            MenuWindow howTo = (MenuWindow)typeof(Menu).GetField("menuHowTo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
-            Assert.Same(howTo, typeof(Menu).GetField("activeMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu));
+            Assert.Same(GameDriver.Field<MenuWindow>(menu, "menuHowTo"), GameDriver.Field<MenuWindow>(menu, "activeMenu"));
             game.Press(Keys.Enter);
             Assert.Equal(GameDriver.STATE_MAIN_MENU, game.State);
             // Back on the main menu, Enter starts the demo again.
@@ -96,7 +95,7 @@ namespace dortadex.Tests
 
         private static WindowState GetState(MenuWindow window)
         {
-            return (WindowState)typeof(MenuWindow).GetField("windowState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+            return GameDriver.Field<WindowState>(window, "windowState");
         }
     }
 }

@@ -114,17 +114,16 @@ namespace dortadex.Tests
         [Fact]
         public void DustTrailsTheBoardButNotInTheAir()
         {
-            ParticleSystem3D.ParticleSystem particles = game.Get<ParticleSystem3D.ParticleSystem>("particles");
-            FieldInfoCount count = new FieldInfoCount(particles);
-            int before = count.Value;
+            System.Collections.IList particles = GameDriver.Field<System.Collections.IList>(game.Get<ParticleSystem3D.ParticleSystem>("particles"), "particles");
+            int before = particles.Count;
             game.Frame(Keys.Up);
-            Assert.Equal(before + 1, count.Value);
+            Assert.Equal(before + 1, particles.Count);
 
             game.Frame(Keys.Space);
             Assert.True(game.Player.isJumping());
-            int inAir = count.Value;
+            int inAir = particles.Count;
             game.Frame();
-            Assert.Equal(inAir, count.Value);
+            Assert.Equal(inAir, particles.Count);
         }
 
         [Fact]
@@ -168,22 +167,7 @@ namespace dortadex.Tests
 
         private static bool GetSoundPlayed(InfoScreen screen)
         {
-            return (bool)typeof(InfoScreen).GetField("soundPlayed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
-        }
-
-        private class FieldInfoCount
-        {
-            private readonly System.Collections.IList list;
-
-            public FieldInfoCount(ParticleSystem3D.ParticleSystem particles)
-            {
-                list = (System.Collections.IList)typeof(ParticleSystem3D.ParticleSystem).GetField("particles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(particles);
-            }
-
-            public int Value
-            {
-                get { return list.Count; }
-            }
+            return GameDriver.Field<bool>(screen, "soundPlayed");
         }
     }
 }
