@@ -63,13 +63,7 @@ namespace ContentBuilder
             Xnb xnb = new Xnb();
             BinaryWriter o = xnb.W;
             xnb.Object("Microsoft.Xna.Framework.Content.SpriteFontReader");
-            xnb.Object("Microsoft.Xna.Framework.Content.Texture2DReader");
-            o.Write(0);
-            o.Write(width);
-            o.Write(height);
-            o.Write(1);
-            o.Write(atlas.Length);
-            o.Write(atlas);
+            Program.WriteTexture(xnb, width, height, atlas);
             xnb.Reader("Microsoft.Xna.Framework.Content.RectangleReader");
             xnb.Reader("Microsoft.Xna.Framework.Content.CharReader");
             xnb.Reader("Microsoft.Xna.Framework.Content.Vector3Reader");

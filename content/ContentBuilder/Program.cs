@@ -77,20 +77,30 @@ namespace ContentBuilder
 
         static void Texture(string name, int width, int height, Func<int, int, Color> colour)
         {
+            byte[] pixels = new byte[width * height * 4];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    Color c = colour(x, y);
+                    new[] { c.R, c.G, c.B, c.A }.CopyTo(pixels, (y * width + x) * 4);
+                }
             Xnb xnb = new Xnb();
+            WriteTexture(xnb, width, height, pixels);
+            xnb.Save(PathOf(name));
+        }
+
+        /// <summary>
+        /// A colour texture of one mip level, its pixels given as RGBA bytes row by row.
+        /// </summary>
+        public static void WriteTexture(Xnb xnb, int width, int height, byte[] pixels)
+        {
             xnb.Object("Microsoft.Xna.Framework.Content.Texture2DReader");
             xnb.W.Write(0);
             xnb.W.Write(width);
             xnb.W.Write(height);
             xnb.W.Write(1);
-            xnb.W.Write(width * height * 4);
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                {
-                    Color c = colour(x, y);
-                    xnb.W.Write(new[] { c.R, c.G, c.B, c.A });
-                }
-            xnb.Save(PathOf(name));
+            xnb.W.Write(pixels.Length);
+            xnb.W.Write(pixels);
         }
 
         static void SkyCube(string name, Color[] faces)
