@@ -121,9 +121,11 @@ namespace dortadex
 
         public void walk(double units)
         {
-            // Movement uses only the XZ part of _look, so height never changes. The distance is
-            // units times that part's length, since it is not normalized.
-            _pos += new Vector3(_look.X, 0, _look.Z) * (float)units;
+            // _look is the target point, so the facing is the unit direction towards it. Movement
+            // uses only its XZ part, so height never changes. The distance is units times that
+            // part's length, since it is not normalized again.
+            Vector3 facing = Vector3.Normalize(_look - _pos);
+            _pos += new Vector3(facing.X, 0, facing.Z) * (float)units;
         }
 
         public void strafe(double units)

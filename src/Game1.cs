@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using System.Globalization;
 using System.IO;
 using ParticleSystem3D;
 #endregion
@@ -196,6 +197,8 @@ namespace dortadex
 
             lastKeyState = Keyboard.GetState();
 
+            // Loaded before the first InitDefaults, which hands it to the default entities.
+            effectLighting = Content.Load<Effect>("Texture_Effect");
             InitLevel();
         }
 
@@ -236,6 +239,7 @@ namespace dortadex
             defeatScreen = new InfoScreen(Content.Load<Texture2D>("UI/background1"), Content.Load<Texture2D>("box"), Content.Load<SpriteFont>("UI/titleFont"), Content.Load<SpriteFont>("UI/ourFont"), Content.Load<SoundEffect>("Sounds/gameover"));
 
             //Smoke Particles
+            Components.Remove(particles);
             particles = new SmokePlumeParticleSystem(this, Content);
             particles.DrawOrder = 100;
             Components.Add(particles);
@@ -356,6 +360,7 @@ namespace dortadex
             entities.Clear();
             sounds.Clear();
             debris.Clear();
+            projectiles.Clear();
         }
 
         /// <summary>
@@ -483,7 +488,7 @@ namespace dortadex
             Vector3 oldPlayerPos = player.GetPosition();
 
             //player movement
-            float time = gameTime.ElapsedGameTime.Milliseconds / 7;
+            float time = gameTime.ElapsedGameTime.Milliseconds / 7f;
 
             //turn player left or right
             if (keys.IsKeyDown(Keys.Left))
@@ -1144,7 +1149,8 @@ namespace dortadex
         public void DrawPostProcessing(GameTime gameTime, bool paused)
         {
             flashTimer -= gameTime.ElapsedGameTime.Milliseconds;
-            // A new render target the size of the back buffer is made on every flash frame.
+            // A new render target the size of the back buffer is made on every flash frame and
+            // released once the frame is drawn.
             RenderTarget2D renderTarget = new RenderTarget2D(device, device.PresentationParameters.BackBufferWidth,
                                                                     device.PresentationParameters.BackBufferHeight, false, device.PresentationParameters.BackBufferFormat, DepthFormat.Depth24);
             Texture2D sceneTexture = DrawSceneToTexture(renderTarget, gameTime, paused);
@@ -1163,6 +1169,7 @@ namespace dortadex
             }
 
             spriteBatch.End();
+            renderTarget.Dispose();
         }
         //Draw the countdown screen.
         public void drawCountdown(TimeSpan time)
@@ -1283,7 +1290,7 @@ namespace dortadex
                 {
                     // The player line writes the spawn point read from the file, not the current
                     // position, with the current rotation.
-                    writer.WriteLine("p,"+playerSpawn.X + "," + playerSpawn.Y + "," + playerSpawn.Z + "," + player.GetRotation().X + "," + player.GetRotation().Y + "," + player.GetRotation().Z);
+                    writer.WriteLine(String.Format(CultureInfo.InvariantCulture, "p,{0},{1},{2},{3},{4},{5}", playerSpawn.X, playerSpawn.Y, playerSpawn.Z, player.GetRotation().X, player.GetRotation().Y, player.GetRotation().Z));
                     for (int i = 0; i < entities.Count; i++)
                     {
                         string content = "";
@@ -1308,15 +1315,15 @@ namespace dortadex
                                 content += "w";
                                 break;
                         }
-                        content += "," + entities[i].GetPosition().X + "," + entities[i].GetPosition().Y + "," + entities[i].GetPosition().Z;
-                        content += "," + entities[i].GetRotation().X + "," + entities[i].GetRotation().Y + "," + entities[i].GetRotation().Z;
+                        content += String.Format(CultureInfo.InvariantCulture, ",{0},{1},{2}", entities[i].GetPosition().X, entities[i].GetPosition().Y, entities[i].GetPosition().Z);
+                        content += String.Format(CultureInfo.InvariantCulture, ",{0},{1},{2}", entities[i].GetRotation().X, entities[i].GetRotation().Y, entities[i].GetRotation().Z);
                         writer.WriteLine(content);
                     }
                 }
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error reading level file.", e.Source);
+                Console.WriteLine("Error saving level file: {0}", e.Message);
             }
         }
         //Function to load a level from a text file
@@ -1343,18 +1350,19 @@ namespace dortadex
                         string type = currentLine.Substring(0, comIndex[0]);
                         string wantposX = currentLine.Substring(comIndex[0] + 1, comIndex[1] - comIndex[0] - 1);
                         string wantposY = currentLine.Substring(comIndex[1] + 1, comIndex[2] - comIndex[1] - 1);
-                        string wantposZ = currentLine.Substring(comIndex[2] + 1, comIndex[3] - comIndex[2] - 1);
+                        // With no rotation the z value runs to the end of the line.
+                        string wantposZ = comIndex[3] == -1 ? currentLine.Substring(comIndex[2] + 1) : currentLine.Substring(comIndex[2] + 1, comIndex[3] - comIndex[2] - 1);
                         Vector3 wantPos = Vector3.Zero;
                         // Six or more commas, plus the closing -1 entry, means a rotation is
                         // present.
                         if(comIndex.Count>=7)
                         {
-                            wantPos.X = (float)Convert.ToDouble(currentLine.Substring(comIndex[3]+1,comIndex[4] - comIndex[3] - 1));
-                            wantPos.Y = (float)Convert.ToDouble(currentLine.Substring(comIndex[4]+1,comIndex[5] - comIndex[4] - 1));
-                            wantPos.Z = (float)Convert.ToDouble(currentLine.Substring(comIndex[5] + 1));
+                            wantPos.X = (float)Convert.ToDouble(currentLine.Substring(comIndex[3]+1,comIndex[4] - comIndex[3] - 1), CultureInfo.InvariantCulture);
+                            wantPos.Y = (float)Convert.ToDouble(currentLine.Substring(comIndex[4]+1,comIndex[5] - comIndex[4] - 1), CultureInfo.InvariantCulture);
+                            wantPos.Z = (float)Convert.ToDouble(currentLine.Substring(comIndex[5] + 1), CultureInfo.InvariantCulture);
                         }
 
-                        Vector3 pos = new Vector3((float)Convert.ToDouble(wantposX), (float)Convert.ToDouble(wantposY), (float)Convert.ToDouble(wantposZ));
+                        Vector3 pos = new Vector3((float)Convert.ToDouble(wantposX, CultureInfo.InvariantCulture), (float)Convert.ToDouble(wantposY, CultureInfo.InvariantCulture), (float)Convert.ToDouble(wantposZ, CultureInfo.InvariantCulture));
 
                         switch (type)
                         {
@@ -1409,7 +1417,7 @@ namespace dortadex
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error reading level file.", e.Source);
+                Console.WriteLine("Error reading level file: {0}", e.Message);
             }
         }
 
@@ -1470,10 +1478,10 @@ namespace dortadex
             // extraction with an exception rather than being misread.
             if (IndexElementSize.SixteenBits != mmp.IndexBuffer.IndexElementSize)
                 throw new Exception(String.Format("Model {0} uses 32-bit indices, which are not supported.", name));
-            short[] tempIndices = new short[mmp.PrimitiveCount * 3];
+            ushort[] tempIndices = new ushort[mmp.PrimitiveCount * 3];
             // The byte offset is StartIndex * 2 because each 16-bit index is two bytes. Three
             // indices are read per triangle, e.g. 100 triangles read 300 shorts.
-            mmp.IndexBuffer.GetData<short>(mmp.StartIndex * 2, tempIndices, 0, mmp.PrimitiveCount * 3);
+            mmp.IndexBuffer.GetData<ushort>(mmp.StartIndex * 2, tempIndices, 0, mmp.PrimitiveCount * 3);
             TriangleVertexIndices[] tris = new TriangleVertexIndices[mmp.PrimitiveCount];
             for (int i = 0; i != tris.Length; ++i)
             {

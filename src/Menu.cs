@@ -187,6 +187,7 @@ namespace dortadex
             // find fresh presses.
             this.lastKeybState = lastKeys;
             int returnValue = RETURN_NOTHING;
+            GamePadState pad = GamePad.GetState(PlayerIndex.One);
             if (this.menuRunning)
             {
                 foreach (MenuWindow currentMenu in menuList)
@@ -194,8 +195,10 @@ namespace dortadex
                     currentMenu.Update(gameTime.ElapsedGameTime.TotalMilliseconds);
                 }
 
-                returnValue = this.processInput(keys, lastGamePadState);
+                returnValue = this.processInput(keys, pad);
             }
+            // Kept for the next frame, as the caller keeps the keys.
+            this.lastGamePadState = pad;
             return returnValue;
         }
 

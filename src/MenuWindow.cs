@@ -80,16 +80,17 @@ namespace dortadex
         }
 
         /// <summary>
-        /// Up and Down move the selection, Enter chooses it: this window starts to end and the
-        /// chosen item's link is returned. Otherwise the window itself is returned.
+        /// Up and Down (or the pad's DPad) move the selection, Enter (or A) chooses it: this window
+        /// starts to end and the chosen item's link is returned. Otherwise the window itself is
+        /// returned.
         /// </summary>
         public MenuWindow ProcessInput(KeyboardState lastKeys, KeyboardState keys, GamePadState lastPad, GamePadState pad)
         {
-            if (lastKeys.IsKeyUp(Keys.Down) && keys.IsKeyDown(Keys.Down))
+            if ((lastKeys.IsKeyUp(Keys.Down) && keys.IsKeyDown(Keys.Down)) || (lastPad.IsButtonUp(Buttons.DPadDown) && pad.IsButtonDown(Buttons.DPadDown)))
                 selectedItem = Math.Min(selectedItem + 1, items.Count - 1);
-            if (lastKeys.IsKeyUp(Keys.Up) && keys.IsKeyDown(Keys.Up))
+            if ((lastKeys.IsKeyUp(Keys.Up) && keys.IsKeyDown(Keys.Up)) || (lastPad.IsButtonUp(Buttons.DPadUp) && pad.IsButtonDown(Buttons.DPadUp)))
                 selectedItem = Math.Max(selectedItem - 1, 0);
-            if (lastKeys.IsKeyUp(Keys.Enter) && keys.IsKeyDown(Keys.Enter) && items.Count > 0)
+            if (((lastKeys.IsKeyUp(Keys.Enter) && keys.IsKeyDown(Keys.Enter)) || (lastPad.IsButtonUp(Buttons.A) && pad.IsButtonDown(Buttons.A))) && items.Count > 0)
             {
                 setWindowState(WindowState.Ending);
                 return items[selectedItem].link;

@@ -124,9 +124,9 @@ namespace dortadex
         //Axis aligned bounding box.
         public void calcAABB()
         {
-            // The merge starts from an empty default box at the origin, so the merged AABB always
-            // includes the origin.
-            BoundingBox completeBox = new BoundingBox();
+            // The merge starts from an inverted empty box, so the merged AABB holds only the
+            // model's vertices.
+            BoundingBox completeBox = new BoundingBox(new Vector3(float.MaxValue), new Vector3(float.MinValue));
             foreach (ModelMesh mesh in model.Meshes)
             {
                 // This reads vertices as position-normal-texture. The element count is the buffer
@@ -785,19 +785,16 @@ namespace dortadex
                 vtcs[i] = Vector3.Transform(vtcs[i], getWorldMatrix());
             }
 
-            Matrix transform = Matrix.CreateScale(GetScale().X, GetScale().Y, GetScale().Z) * Matrix.CreateTranslation(GetPosition());
-
-            // This replaces AABB with its scaled and translated version. After this call, getAABB
-            // returns that box instead of the model-space one.
-            AABB.Min = Vector3.Transform(AABB.Min, transform);
-            AABB.Max = Vector3.Transform(AABB.Max, transform);
+            // The grid spans the world-space vertices, rotation included. AABB stays in model
+            // space for getAABBtrans.
+            BoundingBox bounds = BoundingBox.CreateFromPoints(vtcs);
 
             //generate bounding boxes
 
             int numBoxes = 20;
 
-            float newPosVarX = AABB.Max.X - AABB.Min.X;
-            float newPosVarZ = AABB.Max.Z - AABB.Min.Z;
+            float newPosVarX = bounds.Max.X - bounds.Min.X;
+            float newPosVarZ = bounds.Max.Z - bounds.Min.Z;
 
             float xSize = newPosVarX / numBoxes;
             float zSize = newPosVarZ / numBoxes;
@@ -806,7 +803,7 @@ namespace dortadex
             {
                 for (int z = 0; z < numBoxes; z++)
                 {
-                    BoundingBox newBox = new BoundingBox(AABB.Min + new Vector3(x * xSize, 0, z * zSize), AABB.Min + new Vector3((x + 1) * xSize, AABB.Max.Y - AABB.Min.Y, (z + 1) * zSize));
+                    BoundingBox newBox = new BoundingBox(bounds.Min + new Vector3(x * xSize, 0, z * zSize), bounds.Min + new Vector3((x + 1) * xSize, bounds.Max.Y - bounds.Min.Y, (z + 1) * zSize));
                     boxList.Add(newBox);
                 }
             }
@@ -816,20 +813,16 @@ namespace dortadex
                 BoundingBox currentBounds = boxList[i];
                 List<Game1.TriangleVertexIndices> toAdd = new List<Game1.TriangleVertexIndices>(0);
 
-                // A triangle is put in a cell when, on every axis, at least one of its vertices
-                // falls inside the cell's range. A triangle that meets this test for several cells
-                // is stored in each of them.
+                // A triangle is put in a cell when, on every axis, its vertices' range meets the
+                // cell's range, so a triangle spanning several cells is stored in each of them.
                 for (int j = 0; j < idcs.Count; j++)
                 {
-                    if ((vtcs[idcs[j].I0].X <= currentBounds.Max.X && vtcs[idcs[j].I0].X >= currentBounds.Min.X)
-                        || (vtcs[idcs[j].I1].X <= currentBounds.Max.X && vtcs[idcs[j].I1].X >= currentBounds.Min.X)
-                        || (vtcs[idcs[j].I2].X <= currentBounds.Max.X && vtcs[idcs[j].I2].X >= currentBounds.Min.X))
-                        if ((vtcs[idcs[j].I0].Y <= currentBounds.Max.Y && vtcs[idcs[j].I0].Y >= currentBounds.Min.Y)
-                        || (vtcs[idcs[j].I1].Y <= currentBounds.Max.Y && vtcs[idcs[j].I1].Y >= currentBounds.Min.Y)
-                        || (vtcs[idcs[j].I2].Y <= currentBounds.Max.Y && vtcs[idcs[j].I2].Y >= currentBounds.Min.Y))
-                            if ((vtcs[idcs[j].I0].Z <= currentBounds.Max.Z && vtcs[idcs[j].I0].Z >= currentBounds.Min.Z)
-                            || (vtcs[idcs[j].I1].Z <= currentBounds.Max.Z && vtcs[idcs[j].I1].Z >= currentBounds.Min.Z)
-                            || (vtcs[idcs[j].I2].Z <= currentBounds.Max.Z && vtcs[idcs[j].I2].Z >= currentBounds.Min.Z))
+                    if ((vtcs[idcs[j].I0].X <= currentBounds.Max.X || vtcs[idcs[j].I1].X <= currentBounds.Max.X || vtcs[idcs[j].I2].X <= currentBounds.Max.X)
+                        && (vtcs[idcs[j].I0].X >= currentBounds.Min.X || vtcs[idcs[j].I1].X >= currentBounds.Min.X || vtcs[idcs[j].I2].X >= currentBounds.Min.X))
+                        if ((vtcs[idcs[j].I0].Y <= currentBounds.Max.Y || vtcs[idcs[j].I1].Y <= currentBounds.Max.Y || vtcs[idcs[j].I2].Y <= currentBounds.Max.Y)
+                        && (vtcs[idcs[j].I0].Y >= currentBounds.Min.Y || vtcs[idcs[j].I1].Y >= currentBounds.Min.Y || vtcs[idcs[j].I2].Y >= currentBounds.Min.Y))
+                            if ((vtcs[idcs[j].I0].Z <= currentBounds.Max.Z || vtcs[idcs[j].I1].Z <= currentBounds.Max.Z || vtcs[idcs[j].I2].Z <= currentBounds.Max.Z)
+                            && (vtcs[idcs[j].I0].Z >= currentBounds.Min.Z || vtcs[idcs[j].I1].Z >= currentBounds.Min.Z || vtcs[idcs[j].I2].Z >= currentBounds.Min.Z))
                                 toAdd.Add(idcs[j]);
                 }
 
@@ -1243,15 +1236,14 @@ namespace dortadex
                 }
             }
 
-            // The sign of n·vmin - n·v0 tells whether the nearest corner is already on the far
-            // side of the plane.
-            float dotproduct = -Vector3.Dot(n, v0);
-            if (Vector3.Dot(n, vmin) + dotproduct > 0)
+            // vmin and vmax are the box corners nearest and farthest along n, already measured
+            // from v0: the box meets the plane only when they lie on its two sides.
+            if (Vector3.Dot(n, vmin) > 0)
                 return 0;
-            if (Vector3.Dot(n, vmax) + dotproduct >= 0)
+            if (Vector3.Dot(n, vmax) >= 0)
                 return 1;
 
-            return 1;
+            return 0;
         }
     }
    

@@ -5,8 +5,9 @@ using Microsoft.Xna.Framework;
 namespace dortadex
 {
     /// <summary>
-    /// Reads config.txt: line one is the resolution like 1280x720, line two is returned by
-    /// getResolution.
+    /// Reads config.txt in one of two forms: for read, line one is the resolution like 1280x720
+    /// and line two is returned by getResolution; readToVec, which the game uses, takes three
+    /// numbers instead.
     /// </summary>
     class configReader
     {

@@ -68,10 +68,12 @@ namespace dortadex
             spriteBatch.Draw(this.timeTex, this.timeBox, Color.White);
             
             //Health bar background
-            spriteBatch.Draw(CreateRectangle(hpBarBox.Width, hpBarBox.Height), new Vector2(hpBarBox.X, hpBarBox.Y), new Color(63, 72, 204));
+            Texture2D barBackground = CreateRectangle(hpBarBox.Width, hpBarBox.Height);
+            spriteBatch.Draw(barBackground, new Vector2(hpBarBox.X, hpBarBox.Y), new Color(63, 72, 204));
 
             //Health bar
-            spriteBatch.Draw(CreateRectangle((int) ((hpBarBox.Width - hpBoxBorder * 2) * hpPercentage / 100), hpBarBox.Height - hpBoxBorder * 2), new Vector2(hpBarBox.X + hpBoxBorder, hpBarBox.Y + hpBoxBorder), Color.SpringGreen);
+            Texture2D bar = CreateRectangle((int) ((hpBarBox.Width - hpBoxBorder * 2) * hpPercentage / 100), hpBarBox.Height - hpBoxBorder * 2);
+            spriteBatch.Draw(bar, new Vector2(hpBarBox.X + hpBoxBorder, hpBarBox.Y + hpBoxBorder), Color.SpringGreen);
 
             //Health text
             spriteBatch.DrawString(this.font, "Energy", new Vector2(hpTextPos.X,hpTextPos.Y), Color.DarkBlue);
@@ -89,7 +91,7 @@ namespace dortadex
                 s = "000.00";
             }
             timerPos.X = timeBox.X + (timeBox.Width - font.MeasureString(s).X) / 2;
-            spriteBatch.DrawString(this.font, "" + time, new Vector2(timerPos.X, timerPos.Y), Color.DarkBlue);
+            spriteBatch.DrawString(this.font, time.ToString("0.00"), new Vector2(timerPos.X, timerPos.Y), Color.DarkBlue);
 
             //Score
             spriteBatch.Draw(this.timeTex, this.scoreBox, Color.White);
@@ -97,6 +99,9 @@ namespace dortadex
             spriteBatch.DrawString(this.font, "" + score, new Vector2(this.scorePos.X, this.scorePos.Y), Color.DarkBlue);
 
             spriteBatch.End();
+            // The bar textures are made anew each frame, so they are released once drawn.
+            barBackground.Dispose();
+            bar.Dispose();
         }
 
         /// <summary>

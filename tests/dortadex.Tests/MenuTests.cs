@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -91,6 +92,23 @@ namespace dortadex.Tests
             Assert.Equal(WindowState.Ending, GetState(window));
             window.Update(5000);
             Assert.Equal(WindowState.Inactive, GetState(window));
+        }
+
+        [Fact]
+        public void PadMovesAndChoosesLikeTheKeys()
+        {
+            MenuWindow window = new MenuWindow(null, "", null, null);
+            MenuWindow second = new MenuWindow(null, "", null, null);
+            window.AddMenuItem("first", window);
+            window.AddMenuItem("second", second);
+            KeyboardState none = new KeyboardState();
+            window.ProcessInput(none, none, new GamePadState(), Pad(Buttons.DPadDown));
+            Assert.Same(second, window.ProcessInput(none, none, new GamePadState(), Pad(Buttons.A)));
+        }
+
+        private static GamePadState Pad(Buttons button)
+        {
+            return new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, button);
         }
 
         private static WindowState GetState(MenuWindow window)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -24,9 +25,11 @@ namespace dortadex.Tests
         public void RideFromSpawnToFinishLineWinsAndShowsTheVictoryScreen()
         {
             Vector3 spawn = game.Player.GetPosition();
-            // Turn right from 115 degrees to face the finish, 2 degrees a frame, then ride.
-            for (int i = 0; i < 34; i++)
+            // Turn right from 115 degrees to face the finish, 16 / 7 degrees a 16 ms frame, then
+            // ride.
+            for (int i = 0; i < 30; i++)
                 game.Frame(Keys.Right);
+            Assert.Equal(115 - 30 * 16 / 7f, game.Player.GetRotation().Y, 3);
             for (int i = 0; i < 2000 && game.State == GameDriver.STATE_GAME; i++)
             {
                 game.Frame(Keys.Up);
@@ -70,6 +73,32 @@ namespace dortadex.Tests
                 game.Frame(Keys.Up);
             Assert.Equal(items - 1, game.Entities.OfType<Item>().Count());
             Assert.Equal(score + banana.getValue(), game.Player.getScore());
+        }
+
+        [Fact]
+        public void RetryStartsWithOneDustSystemAndNoBallsInFlight()
+        {
+            game.addProjectile(game.Player.GetPosition() + new Vector3(0, 0, 5), game.Player.GetPosition());
+            game.Player.hurt(game.Player.getMaxHP());
+            game.Frame();
+            game.Press(Keys.Enter);
+            Assert.Empty(game.Get<System.Collections.IList>("projectiles"));
+            Assert.Single(game.Components.OfType<ParticleSystem3D.ParticleSystem>());
+        }
+
+        [Fact]
+        public void FramesReleaseWhatTheyDrawWith()
+        {
+            game.Frame();
+            int resources = GraphicsResources();
+            for (int i = 0; i < 5; i++)
+                game.Frame();
+            Assert.Equal(resources, GraphicsResources());
+            // The red flash draws through its own render target.
+            game.Set("flashTimer", 1000);
+            for (int i = 0; i < 5; i++)
+                game.Frame();
+            Assert.Equal(resources, GraphicsResources());
         }
 
         [Fact]
@@ -145,10 +174,14 @@ namespace dortadex.Tests
                 Assert.Equal(clowns + 1, lines.Count(line => line.StartsWith("e,")));
                 Assert.Equal(1, lines.Count(line => line.StartsWith("g,")));
 
-                // The saved file loads back with the same clowns.
+                // The saved file loads back with the same clowns, and a line may leave out the
+                // rotation.
+                int items = game.Entities.OfType<Item>().Count();
+                File.AppendAllText("level.txt", "s,200,80,370\n");
                 game.ToMainMenu();
                 game.Press(Keys.Enter);
                 Assert.Equal(clowns + 1, game.Entities.OfType<Enemy>().Count());
+                Assert.Equal(items + 1, game.Entities.OfType<Item>().Count());
             }
             finally
             {
@@ -163,6 +196,12 @@ namespace dortadex.Tests
             game.Frame(Keys.F1);
             Assert.True(game.ShouldExit);
             game.ShouldExit = false;
+        }
+
+        private int GraphicsResources()
+        {
+            System.Reflection.FieldInfo field = typeof(GraphicsDevice).GetField("_resources", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            return ((System.Collections.ICollection)field.GetValue(game.GraphicsDevice)).Count;
         }
 
         private static bool GetSoundPlayed(InfoScreen screen)
