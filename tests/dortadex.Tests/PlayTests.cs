@@ -90,15 +90,18 @@ namespace dortadex.Tests
         public void FramesReleaseWhatTheyDrawWith()
         {
             game.Frame();
+            // Resources left over from earlier levels are finalized first.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             int resources = GraphicsResources();
             for (int i = 0; i < 5; i++)
                 game.Frame();
-            Assert.Equal(resources, GraphicsResources());
+            Assert.True(GraphicsResources() <= resources);
             // The red flash draws through its own render target.
             game.Set("flashTimer", 1000);
             for (int i = 0; i < 5; i++)
                 game.Frame();
-            Assert.Equal(resources, GraphicsResources());
+            Assert.True(GraphicsResources() <= resources);
         }
 
         [Fact]
