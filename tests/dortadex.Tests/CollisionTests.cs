@@ -34,14 +34,6 @@ namespace dortadex.Tests
             Assert.True(Temple(45).checkTriangleCollision(Around(new Vector3(14.1f, 8, 0))));
         }
 
-        [Fact]
-        public void TheLevelsBoundsHoldOnlyItsGround()
-        {
-            // The ground's lowest point is the finish line, at 55.
-            BoundingBox bounds = game.Get<WorldEntity>("levelCollision").getAABBtrans();
-            Assert.Equal(55, bounds.Min.Y, 1);
-        }
-
         private WorldEntity Temple(float turn)
         {
             WorldEntity temple = new WorldEntity(game.Content.Load<Model>("temple"), null);

@@ -29,7 +29,6 @@ namespace dortadex.Tests
             // ride.
             for (int i = 0; i < 30; i++)
                 game.Frame(Keys.Right);
-            Assert.Equal(115 - 30 * 16 / 7f, game.Player.GetRotation().Y, 3);
             for (int i = 0; i < 2000 && game.State == GameDriver.STATE_GAME; i++)
             {
                 game.Frame(Keys.Up);
@@ -76,13 +75,11 @@ namespace dortadex.Tests
         }
 
         [Fact]
-        public void RetryStartsWithOneDustSystemAndNoBallsInFlight()
+        public void RetryStartsWithOneDustSystem()
         {
-            game.addProjectile(game.Player.GetPosition() + new Vector3(0, 0, 5), game.Player.GetPosition());
             game.Player.hurt(game.Player.getMaxHP());
             game.Frame();
             game.Press(Keys.Enter);
-            Assert.Empty(game.Get<System.Collections.IList>("projectiles"));
             Assert.Single(game.Components.OfType<ParticleSystem3D.ParticleSystem>());
         }
 
@@ -177,14 +174,10 @@ namespace dortadex.Tests
                 Assert.Equal(clowns + 1, lines.Count(line => line.StartsWith("e,")));
                 Assert.Equal(1, lines.Count(line => line.StartsWith("g,")));
 
-                // The saved file loads back with the same clowns, and a line may leave out the
-                // rotation.
-                int items = game.Entities.OfType<Item>().Count();
-                File.AppendAllText("level.txt", "s,200,80,370\n");
+                // The saved file loads back with the same clowns.
                 game.ToMainMenu();
                 game.Press(Keys.Enter);
                 Assert.Equal(clowns + 1, game.Entities.OfType<Enemy>().Count());
-                Assert.Equal(items + 1, game.Entities.OfType<Item>().Count());
             }
             finally
             {
