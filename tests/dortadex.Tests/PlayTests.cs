@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -196,8 +195,7 @@ namespace dortadex.Tests
 
         private int GraphicsResources()
         {
-            System.Reflection.FieldInfo field = typeof(GraphicsDevice).GetField("_resources", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            return ((System.Collections.ICollection)field.GetValue(game.GraphicsDevice)).Count;
+            return GameDriver.Field<System.Collections.ICollection>(game.GraphicsDevice, "_resources").Count;
         }
 
         private static bool GetSoundPlayed(InfoScreen screen)
