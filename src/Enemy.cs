@@ -52,7 +52,7 @@ namespace dortadex
             initCreature(newHP);
             initWorldEntity(newModel, effect);
 
-            entityType = 2;
+            entityType = WorldEntity.entity_enemy;
 
             enemy_type = enemyType;
 

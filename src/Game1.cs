@@ -251,7 +251,7 @@ namespace dortadex
             fadeOut = false;
 
             //Setup the default enenmies
-            defaultEnemyClown = new Enemy(Content.Load<Model>("clown_animated"), 10, effectLighting, 1);
+            defaultEnemyClown = new Enemy(Content.Load<Model>("clown_animated"), 10, effectLighting, Enemy.ENEMY_CLOWN);
             defaultEnemyClown.scale(0.2f, 0.2f, 0.2f);
             defaultEnemyClown.rotate(0, 0, 0);
             defaultEnemyClown.setModelRotation(new Vector3(0, 140, 0));
@@ -259,7 +259,7 @@ namespace dortadex
             defaultEnemyClown.updateBoxTransform();
             defaultEnemyClown.drawBoundingBox(basicEffect, device, Color.Yellow);
 
-            defaultEnemyTrainer = new Enemy(Content.Load<Model>("clown2"), 10, effectLighting, 0);
+            defaultEnemyTrainer = new Enemy(Content.Load<Model>("clown2"), 10, effectLighting, Enemy.ENEMY_TRAINER);
             defaultEnemyTrainer.scale(0.15f, 0.15f, 0.15f);
             defaultEnemyTrainer.rotate(0, 0, 0);
             defaultEnemyTrainer.setModelRotation(new Vector3(90, 90, 180));
@@ -563,7 +563,7 @@ namespace dortadex
             //Spin the items
             for (int i = 0; i < entities.Count; i++)
             {
-                if (entities[i].getEntityType() == 4)
+                if (entities[i].getEntityType() == WorldEntity.entity_item)
                 {
                     entities[i].rotate(0, gameTime.ElapsedGameTime.Milliseconds / 5f, 0);
                     Item temp = (Item)entities[i];
@@ -601,11 +601,11 @@ namespace dortadex
             {
                 for (int i = 0; i < entities.Count; i++)
                 {
-                    if (entities[i].getEntityType() == 2)
+                    if (entities[i].getEntityType() == WorldEntity.entity_enemy)
                     {
                         Enemy temp = (Enemy)entities[i];
                         temp.updateEnemy(player.GetPosition(), gameTime.ElapsedGameTime, player);
-                        if (temp.getEnemyType() == 1 && temp.wantThrow())
+                        if (temp.getEnemyType() == Enemy.ENEMY_CLOWN && temp.wantThrow())
                         {
                             addProjectile(temp.GetPosition(), temp.getThrowTarget());
                             temp.hasThrown();
@@ -618,7 +618,7 @@ namespace dortadex
             {
                 for (int i = 0; i < entities.Count; i++)
                 {
-                    if (entities[i].getEntityType() == 2)
+                    if (entities[i].getEntityType() == WorldEntity.entity_enemy)
                     {
                         Enemy temp = (Enemy)entities[i];
                         temp.updateEnemy(entities[i].GetPosition(), TimeSpan.Zero, player);                       
@@ -659,10 +659,10 @@ namespace dortadex
                     float remainingClimb = wantMove.Y;
                     box.Min = box.Min + wantMove;
                     box.Max = box.Max + wantMove;
-                    // The climb is tested in five slices, or ten for type 3, so the box settles on
+                    // The climb is tested in five slices, or ten for the player, so the box settles on
                     // the first free height rather than jumping the full budget.
                     float step = remainingClimb / 5;
-                    if (entities[i].getEntityType() == 3)
+                    if (entities[i].getEntityType() == WorldEntity.entity_player)
                             step = remainingClimb / 10;
                     while (remainingClimb > 0)
                     {
@@ -694,12 +694,12 @@ namespace dortadex
                 }
 
                 //Apply gravity velocity to things that are not fixed to the floor.
-                if (entities[i].getEntityType() == 1 ||
-                    entities[i].getEntityType() == 2 ||
-                    entities[i].getEntityType() == 3)
+                if (entities[i].getEntityType() == WorldEntity.entity_creature ||
+                    entities[i].getEntityType() == WorldEntity.entity_enemy ||
+                    entities[i].getEntityType() == WorldEntity.entity_player)
                 {
                     // Gravity adds -1/1450 per elapsed millisecond, about -0.0115 per 16 ms frame,
-                    // for types 1, 2 and 3 only.
+                    // for creatures, enemies and the player only.
                     entities[i].increaseVelocity(0, -(float)gameTime.ElapsedGameTime.Milliseconds / 1450, 0);
                     entities[i].translate(0, entities[i].getVelocity().Y, 0);
                     box.Min.Y += entities[i].getVelocity().Y;
@@ -708,10 +708,10 @@ namespace dortadex
                     //When hit floor reset velocity of the entity to zero and allow it to jump
                     if (levelCollision.checkTriangleCollision(box) || !box.Intersects(levelCollision.getAABBtrans()))
                     {
-                        if (entities[i].getEntityType() == 3)
+                        if (entities[i].getEntityType() == WorldEntity.entity_player)
                         {
                             float hurtForce = 0.8f;
-                            // Type 3 takes fall damage only above 0.8 downward speed, at 25 per
+                            // The player takes fall damage only above 0.8 downward speed, at 25 per
                             // unit over. Landing at 1.2 costs (1.2 - 0.8) * 25 = 10.
                             if (-entities[i].getVelocity().Y > hurtForce)
                             {
@@ -720,7 +720,7 @@ namespace dortadex
                                     flashTimer = flashDelay;
                                 ((Creature)entities[i]).hurt((-entities[i].getVelocity().Y - hurtForce) * 25);
                             }     
-                            // Any landing of a type 3 entity clears the player's jump flag, which
+                            // Any landing of the player clears its jump flag, which
                             // allows the next jump.
                             player.setJumping(false);                       
                         }
@@ -738,7 +738,7 @@ namespace dortadex
             {
                 for (int i = 0; i < entities.Count; i++)
                 {
-                    if (entities[i].getEntityType() == 4)
+                    if (entities[i].getEntityType() == WorldEntity.entity_item)
                     {
                         if (entities[i].getOrientedBox().Intersects(player.getOrientedBox()) || player.getOrientedBox().Intersects(entities[i].getOrientedBox()))
                         {
@@ -776,12 +776,12 @@ namespace dortadex
             for (int i = 0; i < entities.Count; i++)
             {
                 // The player is excluded so it never tests against its own box.
-                if (entities[i].getEntityType() != 3)
+                if (entities[i].getEntityType() != WorldEntity.entity_player)
                 {
                     if (player.getOrientedBox().Intersects(entities[i].getOrientedBox()) || entities[i].getOrientedBox().Intersects(player.getOrientedBox()))
                     {
                         entities[i].drawBoundingBox(basicEffect, device, Color.Red);
-                        if (entities[i].getEntityType() == 2 && player_hurt)
+                        if (entities[i].getEntityType() == WorldEntity.entity_enemy && player_hurt)
                         {
                             if (flashTimer <= 0)
                                 flashTimer = flashDelay;
@@ -817,17 +817,17 @@ namespace dortadex
                 // add enemy
                 if (keys.IsKeyDown(Keys.D1))
                 {
-                    addEnemy(1, player.GetPosition());
+                    addEnemy(Enemy.ENEMY_CLOWN, player.GetPosition());
                     newEntDelay = 500;
                 } 
                 else if (keys.IsKeyDown(Keys.D2))
                 {
-                    addItem(player.GetPosition(),1,5);
+                    addItem(player.GetPosition(),Item.ITEM_HEAL,5);
                     newEntDelay = 500;
                 }
                 else if (keys.IsKeyDown(Keys.D3))
                 {
-                    addItem(player.GetPosition(), 0 , 10);
+                    addItem(player.GetPosition(), Item.ITEM_SCORE , 10);
                     newEntDelay = 500;
                 }
                 else if (keys.IsKeyDown(Keys.D4))
@@ -841,7 +841,7 @@ namespace dortadex
                     entities[entities.Count - 1].scale(4, 4, 4);
                     entities[entities.Count - 1].SetPosition(player.GetPosition());
                     entities[entities.Count - 1].calcOrientedBox();
-                    entities[entities.Count - 1].setEntityType(5);
+                    entities[entities.Count - 1].setEntityType(WorldEntity.entity_gate);
                     newEntDelay = 500;
                 }
             }
@@ -958,7 +958,7 @@ namespace dortadex
             for(int i =0; i<entities.Count;i++)
             {
                 //Cull the things that are not in the camera, only for enemy and item types
-                if (entities[sort[i].index].getEntityType() == 2 || entities[sort[i].index].getEntityType() == 4)
+                if (entities[sort[i].index].getEntityType() == WorldEntity.entity_enemy || entities[sort[i].index].getEntityType() == WorldEntity.entity_item)
                 {
                     BoundingSphere boundsphere = new BoundingSphere();
                     boundsphere.Center = entities[sort[i].index].GetPosition();
@@ -970,7 +970,7 @@ namespace dortadex
                 }
 
                 //Draw enemy entities with a skateboard under them.
-                if (entities[sort[i].index].getEntityType() == 2)
+                if (entities[sort[i].index].getEntityType() == WorldEntity.entity_enemy)
                 {
                     skateboard.SetPosition(entities[sort[i].index].GetPosition());
                     skateboard.translate(0.0f,0.05f,0.0f);
@@ -1001,11 +1001,11 @@ namespace dortadex
             foreach (Debris currentDebris in debris)
             {
                 //Cull too far and offscreen particle effects
-                if (currentDebris.getDebriType() == 1)
+                if (currentDebris.getDebriType() == Debris.DEBRI_CONFETTI)
                 {
                     Vector3 distance = player.GetPosition() - currentDebris.getPos();
                     float distanceSqaured = distance.X * distance.X + distance.Y * distance.Y + distance.Z * distance.Z;
-                    // Type 1 debris more than 250 units from the player is skipped; the check uses
+                    // Confetti more than 250 units from the player is skipped; the check uses
                     // squared distance to avoid a square root.
                     if (distanceSqaured > 250*250)
                         continue;
@@ -1234,14 +1234,14 @@ namespace dortadex
         //Function to add an enemy entity to the game
         public void addEnemy(int type, Vector3 newPos)
         {
-            if (type == 1)
+            if (type == Enemy.ENEMY_CLOWN)
                 entities.Add(defaultEnemyClown.getClone());
             else
                 entities.Add(defaultEnemyTrainer.getClone());
             entities[entities.Count - 1].SetPosition(newPos);
             entities[entities.Count - 1].calcOrientedBox();
             entities[entities.Count - 1].updateBoxTransform();
-            if (type == 1)
+            if (type == Enemy.ENEMY_CLOWN)
             {
                 entities[entities.Count - 1].InitAnimation("Take 001");
             }
@@ -1296,19 +1296,19 @@ namespace dortadex
                         string content = "";
                         switch (entities[i].getEntityType())
                         {
-                            case 2:
+                            case WorldEntity.entity_enemy:
                                 content += "e";
                                 break;
-                            case 4:
+                            case WorldEntity.entity_item:
                                 int temptype = ((Item)entities[i]).getItemType();
-                                if(temptype==1)
+                                if(temptype==Item.ITEM_HEAL)
                                     content += "h";
                                 else
                                     content += "s";
                                 break;
-                            // Type 5 is the gate; other unlisted types save as "w", which
+                            // Gates save as "g"; other unlisted types save as "w", which
                             // loadLevel ignores.
-                            case 5:
+                            case WorldEntity.entity_gate:
                                 content += "g";
                                 break;
                             default:
@@ -1367,13 +1367,13 @@ namespace dortadex
                         switch (type)
                         {
                             case "e":
-                                addEnemy(1, pos);
+                                addEnemy(Enemy.ENEMY_CLOWN, pos);
                                 break;
                             case "h":
-                                addItem(pos, 1, 5);
+                                addItem(pos, Item.ITEM_HEAL, 5);
                                 break;
                             case "s":
-                                addItem(pos, 0, 10);
+                                addItem(pos, Item.ITEM_SCORE, 10);
                                 break;
                             case "c":
                                 addConfetti(pos);
@@ -1388,7 +1388,7 @@ namespace dortadex
                                 entities[entities.Count - 1].SetPosition(pos);
                                 entities[entities.Count - 1].SetRotation(wantPos.X, wantPos.Y, wantPos.Z);
                                 entities[entities.Count - 1].calcOrientedBox();
-                                entities[entities.Count - 1].setEntityType(5);
+                                entities[entities.Count - 1].setEntityType(WorldEntity.entity_gate);
                                 entities[entities.Count - 1].drawBoundingBox(basicEffect, device, Color.Yellow);
 
                                 // Each gate gets two confetti points 4 and 16 units along local X

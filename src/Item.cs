@@ -28,7 +28,7 @@ namespace dortadex
             value = itemValue;
 
             initWorldEntity(newModel, effect);
-            entityType = 4;
+            entityType = WorldEntity.entity_item;
         }
         public Object Clone() {
 
