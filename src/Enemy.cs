@@ -21,9 +21,9 @@ namespace dortadex
         /// viewRange changes while the player is spotted. default_viewRange is the value it resets
         /// to.
         /// </summary>
-        private float viewRange = 60f;
-        private float throwRange = 30f;
-        private float throwDelay = 1000f;
+        private float viewRange = default_viewRange;
+        private float throwRange = default_throwRange;
+        private float throwDelay = default_throwDelay;
 
         private const float default_viewRange = 60f;
         private const float default_throwRange = 30f;

@@ -114,7 +114,7 @@ namespace dortadex
             Texture2D rectangleTexture = new Texture2D(device, width, height, false, SurfaceFormat.Color);
             Color[] colorData = new Color[width * height];
             for (int i = 0; i < colorData.Length; i++) {
-                colorData[i] = new Color(255, 255, 255, 255);
+                colorData[i] = Color.White;
             }
             rectangleTexture.SetData(colorData);
             return rectangleTexture;
