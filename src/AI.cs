@@ -27,32 +27,32 @@ namespace dortadex
             // Vertical line; handled first so the slope below never divides by zero.
             if (A.X == B.X)
             {
-                temp.Y += (float)Math.Sign(B.Y - A.Y) * Speed;
+                temp.Y += Math.Sign(B.Y - A.Y) * Speed;
                 return temp;
             }
-            float k = (float)Math.Abs((B.Y - A.Y) / (B.X - A.X));
+            float k = Math.Abs((B.Y - A.Y) / (B.X - A.X));
             if (k <= 1)
             {
                 if (k >= 0.5)
                 {
-                    temp.X += (float)Math.Sign(B.X - A.X) * Speed;
-                    temp.Y += (float)Math.Sign(B.Y - A.Y) * Speed;
+                    temp.X += Math.Sign(B.X - A.X) * Speed;
+                    temp.Y += Math.Sign(B.Y - A.Y) * Speed;
                 }
                 else
                 {
-                    temp.X += (float)Math.Sign(B.X - A.X) * Speed;
+                    temp.X += Math.Sign(B.X - A.X) * Speed;
                 }
             }
             else
             {
                 if ((1 / k) >= 0.5)
                 {
-                    temp.X += (float)Math.Sign(B.X - A.X) * Speed;
-                    temp.Y += (float)Math.Sign(B.Y - A.Y) * Speed;
+                    temp.X += Math.Sign(B.X - A.X) * Speed;
+                    temp.Y += Math.Sign(B.Y - A.Y) * Speed;
                 }
                 else
                 {
-                    temp.Y += (float)Math.Sign(B.Y - A.Y) * Speed;
+                    temp.Y += Math.Sign(B.Y - A.Y) * Speed;
                 }
             }
             return temp;

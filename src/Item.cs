@@ -65,7 +65,7 @@ namespace dortadex
         }
 
         public void initBobbing(Random rand) {
-            bob = (float)(rand.Next(-4, 5)) / 10f;
+            bob = rand.Next(-4, 5) / 10f;
 
             translate(0, bob, 0);
             // Random start direction, so nearby items do not bob in step.
