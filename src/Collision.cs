@@ -19,9 +19,7 @@ namespace dortadex
             BoundingSphere transformedBoundingSphere2 = XNAUtils.TransformBoundingSphere(originalBoundingSphere2, world2);
             //has been transformed into the same word coordinate system, so they can be tested for intersection
 
-            bool intersects = transformedBoundingSphere1.Intersects(transformedBoundingSphere2); //Performs the intersection test
-
-            return intersects;
+            return transformedBoundingSphere1.Intersects(transformedBoundingSphere2); //Performs the intersection test
         }
 
         //relatively quick
@@ -29,9 +27,8 @@ namespace dortadex
                                         Model model2, Matrix world2)
         {
             //First check
-            bool first_bool_check = first_check(model1, world1, model2, world2);
             // This cheap whole-model reject skips the per-mesh work.
-            if (! first_bool_check)
+            if (! first_check(model1, world1, model2, world2))
             {
                 return false;
             }

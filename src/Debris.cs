@@ -186,14 +186,13 @@ namespace dortadex
 
         // this is a function to check the FPS of the game
         private float deltaFPSTime = 0.0f;
-        public void FPS(float gameTime)
+        public void FPS(float deltaTime)
         {
-            float DeltaTime = gameTime;
             // This uses only the current frame's time, so the printed value is not averaged. A
             // zero time gives float Infinity, not an exception.
-            float framesPerSecond = 1 / DeltaTime;
+            float framesPerSecond = 1 / deltaTime;
 
-            deltaFPSTime += DeltaTime;
+            deltaFPSTime += deltaTime;
 
             if (deltaFPSTime > 1f)
             {

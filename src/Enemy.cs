@@ -128,7 +128,6 @@ namespace dortadex
             // nextStep starts at the current position, so wantToMove is zero when idle or
             // throwing.
             Vector2 nextStep = new Vector2(GetPosition().X, GetPosition().Z);
-            Vector2 towards;
             
             Vector2 position = new Vector2(GetPosition().X, GetPosition().Z);
             Vector2 direction = new Vector2(0, 0);
@@ -156,9 +155,8 @@ namespace dortadex
                     else
                     {
                         nextStep = AI.Bresenham(new Vector2(GetPosition().X, GetPosition().Z), ai.Breadcrumb(pl), 0.05f);
-                        towards = nextStep - position;
                         // While chasing, facing follows the trail step rather than the player.
-                        direction = towards;
+                        direction = nextStep - position;
                     }
                     break;
                 case STATE_IDLE:

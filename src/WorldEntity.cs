@@ -862,9 +862,7 @@ namespace dortadex
         {
             for (int i = 0; i < idcs.Count; i++)
             {
-                Vector3[] currentTri = new Vector3[3];
-                Vector3[] triverts = { vtcs[idcs[i].I0], vtcs[idcs[i].I1], vtcs[idcs[i].I2], };
-                currentTri = triverts;
+                Vector3[] currentTri = { vtcs[idcs[i].I0], vtcs[idcs[i].I1], vtcs[idcs[i].I2], };
 
 
 

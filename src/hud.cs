@@ -76,7 +76,7 @@ namespace dortadex
             spriteBatch.Draw(bar, new Vector2(hpBarBox.X + hpBoxBorder, hpBarBox.Y + hpBoxBorder), Color.SpringGreen);
 
             //Health text
-            spriteBatch.DrawString(this.font, "Energy", new Vector2(hpTextPos.X,hpTextPos.Y), Color.DarkBlue);
+            spriteBatch.DrawString(this.font, "Energy", hpTextPos, Color.DarkBlue);
 
             //Time
             string s;
@@ -91,12 +91,12 @@ namespace dortadex
                 s = "000.00";
             }
             timerPos.X = timeBox.X + (timeBox.Width - font.MeasureString(s).X) / 2;
-            spriteBatch.DrawString(this.font, time.ToString("0.00"), new Vector2(timerPos.X, timerPos.Y), Color.DarkBlue);
+            spriteBatch.DrawString(this.font, time.ToString("0.00"), timerPos, Color.DarkBlue);
 
             //Score
             spriteBatch.Draw(this.timeTex, this.scoreBox, Color.White);
-            spriteBatch.DrawString(this.font, "Score", new Vector2(this.scoreTextPos.X, this.scoreTextPos.Y), Color.DarkBlue);
-            spriteBatch.DrawString(this.font, "" + score, new Vector2(this.scorePos.X, this.scorePos.Y), Color.DarkBlue);
+            spriteBatch.DrawString(this.font, "Score", this.scoreTextPos, Color.DarkBlue);
+            spriteBatch.DrawString(this.font, "" + score, this.scorePos, Color.DarkBlue);
 
             spriteBatch.End();
             // The bar textures are made anew each frame, so they are released once drawn.
