@@ -24,8 +24,8 @@ namespace dortadex
         private float startZ = 21; // start location for debris behind the player
         private float moveX, moveZ;
 
-        private bool[] stopedDebris;
-        private int conter;
+        private bool[] stoppedDebris;
+        private int counter;
 
         private Random rand = new Random();
 
@@ -256,7 +256,7 @@ namespace dortadex
             this.PositionConfetti = PositionConfetti;
 
             // The array is sized after all pieces are added so its indices match bits.
-            stopedDebris = new bool[bits.Count];
+            stoppedDebris = new bool[bits.Count];
         }
 
         /// <summary>
@@ -270,29 +270,29 @@ namespace dortadex
                 // if an object on the effect ere are going out of the ground level than reset position
                 if (bits[i].GetPosition().Y <= groundY)
                 {
-                    stopedDebris[i] = true;
+                    stoppedDebris[i] = true;
 
                     // check how many object are in the ground
-                    for (int j = 0; j < stopedDebris.Length; j++)
+                    for (int j = 0; j < stoppedDebris.Length; j++)
                     {
-                        if (stopedDebris[j])
+                        if (stoppedDebris[j])
                         {
-                            conter++;
+                            counter++;
                         }
                     }
 
                     // reset the position of the object in the ground
-                    if (conter > stopedDebris.Length / 8)
+                    if (counter > stoppedDebris.Length / 8)
                     {
-                        // conter lives across calls and is cleared only here. A grounded piece
-                        // goes back to the top only on the call where conter passes an eighth of
+                        // counter lives across calls and is cleared only here. A grounded piece
+                        // goes back to the top only on the call where counter passes an eighth of
                         // the piece count (90 pieces: above 11); otherwise it stays put this
                         // frame.
-                        stopedDebris[i] = false;
-                        conter = 0;
+                        stoppedDebris[i] = false;
+                        counter = 0;
                     }
 
-                    if (!stopedDebris[i])
+                    if (!stoppedDebris[i])
                         bits[i].SetPosition(PositionConfetti.X + (rand.Next(1) - rand.Next(1)), PositionConfetti.Y, PositionConfetti.Z + (rand.Next(1) - rand.Next(1)));
 
                 }
@@ -301,7 +301,7 @@ namespace dortadex
 
                 // Moving pieces step Y by 0 to -0.075 and X and Z by up to 0.1 either way per
                 // update.
-                if (!stopedDebris[i])
+                if (!stoppedDebris[i])
                 {
                     // update the position of all the object which are over the min ground point
                     bits[i].translate((rand.Next(5) - rand.Next(5)) / s, (rand.Next(1) - rand.Next(4)) / s, (rand.Next(5) - rand.Next(5)) / s);
@@ -310,7 +310,7 @@ namespace dortadex
                 }
 
                 // reset the bool array
-                stopedDebris[i] = false;
+                stoppedDebris[i] = false;
             }
         }
 

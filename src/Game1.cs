@@ -61,7 +61,7 @@ namespace dortadex
         private bool enable_AI     = true;          //When true all enemy ai is enabled/disabled.
         private bool player_hurt   = true;          //When true the player can be hurt by enemies and their projectiles.
         private bool item_pickup   = true;          //When true the player can pick up items by going into them.
-        private bool enbale_save_level = true;      //When true pressing "Insert" will save the level.
+        private bool enable_save_level = true;      //When true pressing "Insert" will save the level.
         private float newEntDelay  = 0;             //Delay on spawning things with numbers 1-5 (to avoid entity spam)
 
         private bool usepostprocessing = false;
@@ -92,7 +92,7 @@ namespace dortadex
         //Menu
         Menu mainMenu = new Menu();
         //Hud
-        InfoScreen infoScreen1;
+        InfoScreen victoryScreen;
         InfoScreen defeatScreen;
         hud hud1;
         //SpriteFonts
@@ -235,7 +235,7 @@ namespace dortadex
 
             //HUD/Menu intiialsationss
             timeTaken = 0;
-            infoScreen1 = new InfoScreen(Content.Load<Texture2D>("UI/background1"), Content.Load<Texture2D>("box"), Content.Load<SpriteFont>("UI/titleFont"), Content.Load<SpriteFont>("UI/ourFont"), Content.Load<SoundEffect>("Sounds/cheer"));
+            victoryScreen = new InfoScreen(Content.Load<Texture2D>("UI/background1"), Content.Load<Texture2D>("box"), Content.Load<SpriteFont>("UI/titleFont"), Content.Load<SpriteFont>("UI/ourFont"), Content.Load<SoundEffect>("Sounds/cheer"));
             defeatScreen = new InfoScreen(Content.Load<Texture2D>("UI/background1"), Content.Load<Texture2D>("box"), Content.Load<SpriteFont>("UI/titleFont"), Content.Load<SpriteFont>("UI/ourFont"), Content.Load<SoundEffect>("Sounds/gameover"));
 
             //Smoke Particles
@@ -464,7 +464,7 @@ namespace dortadex
         private void UpdateGame(GameTime gameTime, KeyboardState keys)
         {
             //DEBUG Save the level.
-            if (enbale_save_level && keys.IsKeyDown(Keys.Insert))
+            if (enable_save_level && keys.IsKeyDown(Keys.Insert))
             {
                 saveLevel("level.txt");
             }
@@ -895,7 +895,7 @@ namespace dortadex
                         drawCountdown(gameTime.ElapsedGameTime);
                     break;
                 case STATE_LEVEL_COMPLETE:
-                    infoScreen1.DrawVictoryScreen(spriteBatch, SCREEN_W, SCREEN_H, player.getCurrentHP(), player.getScore(), timeTaken / 1000);
+                    victoryScreen.DrawVictoryScreen(spriteBatch, SCREEN_W, SCREEN_H, player.getCurrentHP(), player.getScore(), timeTaken / 1000);
                     mainMenu.draw(SCREEN_W / 4, SCREEN_H - 100, false, false, new Vector2(SCREEN_W,SCREEN_H));
                     break;
                 case STATE_DEFEATED:
@@ -1004,10 +1004,10 @@ namespace dortadex
                 if (currentDebris.getDebriType() == Debris.DEBRI_CONFETTI)
                 {
                     Vector3 distance = player.GetPosition() - currentDebris.getPos();
-                    float distanceSqaured = distance.X * distance.X + distance.Y * distance.Y + distance.Z * distance.Z;
+                    float distanceSquared = distance.X * distance.X + distance.Y * distance.Y + distance.Z * distance.Z;
                     // Confetti more than 250 units from the player is skipped; the check uses
                     // squared distance to avoid a square root.
-                    if (distanceSqaured > 250*250)
+                    if (distanceSquared > 250*250)
                         continue;
                     BoundingSphere boundsphere = new BoundingSphere();
                     boundsphere.Center = currentDebris.getPos();

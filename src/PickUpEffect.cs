@@ -13,7 +13,7 @@ namespace dortadex
     {
         Vector3 position;
 
-        bool[] stop1;
+        bool[] falling;
 
         Random rand = new Random();
         float s=40;
@@ -46,7 +46,7 @@ namespace dortadex
             }
 
             // stop must be false here, or updatePickUpEffect skips everything.
-            stop1 = new bool[bits.Count];
+            falling = new bool[bits.Count];
             stop = false;
 
         }
@@ -60,7 +60,7 @@ namespace dortadex
                 // Thresholds are world heights, not offsets from the spawn point. A flag is never
                 // cleared, so a piece turns from rising to falling only once.
                 if (bits[i].GetPosition().Y >-3.5f )
-                    stop1[i] = true;
+                    falling[i] = true;
 
                 // Only the last piece is checked. The return is needed because indexing the now
                 // empty list would throw.
@@ -70,7 +70,7 @@ namespace dortadex
                     bits.Clear();
                     return;
                 }
-                if (!stop1[i])
+                if (!falling[i])
                 {
                     
                     // The rising step on Y is 0 to 0.15; the falling step below is 0 or -0.075.
@@ -78,7 +78,7 @@ namespace dortadex
                     bits[i].rotate(rand.Next(7), rand.Next(7), rand.Next(7));
 
                 }
-                if (stop1[i])
+                if (falling[i])
                 {
                     bits[i].translate((rand.Next(5) - rand.Next(5)) / s, (rand.Next(1) - rand.Next(2))/s*3, (rand.Next(5) - rand.Next(5)) / s);
                     bits[i].rotate(rand.Next(7), rand.Next(7), rand.Next(7));

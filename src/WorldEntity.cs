@@ -793,11 +793,11 @@ namespace dortadex
 
             int numBoxes = 20;
 
-            float newPosVarX = bounds.Max.X - bounds.Min.X;
-            float newPosVarZ = bounds.Max.Z - bounds.Min.Z;
+            float spanX = bounds.Max.X - bounds.Min.X;
+            float spanZ = bounds.Max.Z - bounds.Min.Z;
 
-            float xSize = newPosVarX / numBoxes;
-            float zSize = newPosVarZ / numBoxes;
+            float xSize = spanX / numBoxes;
+            float zSize = spanZ / numBoxes;
 
             for (int x = 0; x < numBoxes; x++)
             {

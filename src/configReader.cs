@@ -21,11 +21,11 @@ namespace dortadex
         {
             try
             {
-                using (StreamReader String = new StreamReader("config.txt"))
+                using (StreamReader reader = new StreamReader("config.txt"))
                 {
 
-                    this.resolution = String.ReadLine();
-                    this.renderingMode = String.ReadLine();
+                    this.resolution = reader.ReadLine();
+                    this.renderingMode = reader.ReadLine();
 
                 }
             }
@@ -43,27 +43,27 @@ namespace dortadex
         /// </summary>
         public static Vector3 readToVec()
         {
-            Vector3 ver = Vector3.Zero;
-            ver.Z = -1;
+            Vector3 config = Vector3.Zero;
+            config.Z = -1;
             try
             {
-                using (StreamReader String = new StreamReader("config.txt"))
+                using (StreamReader reader = new StreamReader("config.txt"))
                 {
 
-                    string hor = String.ReadLine(); 
-                    string twind = String.ReadLine();
-                    string fog = String.ReadLine(); 
+                    string width = reader.ReadLine(); 
+                    string height = reader.ReadLine();
+                    string fullscreen = reader.ReadLine(); 
 
-                    ver.X = (float)Convert.ToDouble(hor);
-                    ver.Y = (float)Convert.ToDouble(twind);
-                    ver.Z = (float)Convert.ToDouble(fog);
+                    config.X = (float)Convert.ToDouble(width);
+                    config.Y = (float)Convert.ToDouble(height);
+                    config.Z = (float)Convert.ToDouble(fullscreen);
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("Error reading config file.", e.Source);
             }
-            return ver;
+            return config;
         }
 
         public int getResolution_W()

@@ -36,7 +36,7 @@ namespace dortadex.Tests
             Assert.Equal(GameDriver.STATE_LEVEL_COMPLETE, game.State);
             Assert.True(Vector3.Distance(game.Player.GetPosition(), finish) < 30);
 
-            InfoScreen screen = game.Get<InfoScreen>("infoScreen1");
+            InfoScreen screen = game.Get<InfoScreen>("victoryScreen");
             Assert.True(GetSoundPlayed(screen));
             game.Press(Keys.Enter);
             Assert.Equal(GameDriver.STATE_MAIN_MENU, game.State);
@@ -49,7 +49,7 @@ namespace dortadex.Tests
             game.Frame();
             Assert.Equal(GameDriver.STATE_DEFEATED, game.State);
             Assert.True(GetSoundPlayed(game.Get<InfoScreen>("defeatScreen")));
-            Assert.False(GetSoundPlayed(game.Get<InfoScreen>("infoScreen1")));
+            Assert.False(GetSoundPlayed(game.Get<InfoScreen>("victoryScreen")));
 
             game.Press(Keys.Enter);
             Assert.Equal(GameDriver.STATE_GAME, game.State);
