@@ -286,7 +286,6 @@ namespace dortadex
         private void LoadModels()
         {
             //load effect loader
-            effectLighting = Content.Load<Effect>("Texture_Effect");
             effectPostProcessing = Content.Load<Effect>("PostProcessing");
 
             modelConfetti = Content.Load<Model>("Confetti");
